@@ -24,7 +24,7 @@ namespace WELTETIA.ePinyin
                 if (_msctype == null)
                 {
                     string _Python = Properties.Resources.PinyinFile;
-                    _msctype = Type.GetTypeFromProgID("MSScriptControl.ScriptControl");
+                    _msctype = Type.GetType("MSScriptControl.ScriptControl, MSScriptControl") ?? Type.GetTypeFromProgID("MSScriptControl.ScriptControl");
                     mscObj = Activator.CreateInstance(_msctype);
                     _msctype.InvokeMember("Language", System.Reflection.BindingFlags.SetProperty, null, mscObj, new object[] { "JScript" });
                     _msctype.InvokeMember("UseSafeSubset", System.Reflection.BindingFlags.SetProperty, null, mscObj, new object[] { true });

@@ -426,7 +426,7 @@ namespace WELTETIA.FrameWork
                         sb.Append("热词：");
                         foreach (System.Data.DataRow dr in tagdrs)
                         {
-                            string hotkey_url = eBase.getAbsolutePath() + (!eConfig.staticURL() ? "Search.aspx?pid=" + this.PID + "&key=" + dr["name"].ToString() : this.PID + "/search.html?key=" + dr["name"].ToString());
+                            string hotkey_url = eBase.getAbsolutePath() + (!eConfig.staticURL() ? "Search.aspx?pid=" + this.PID + "&key=" + dr["name"].ToString() : (this.PID.Length > 0 ? this.PID + "/" : "") + "search.html?key=" + dr["name"].ToString());
                             sb.Append("<a href=\"javascript:;\" onclick=\"hotkey('" + hotkey_url + "','" + dr["HotKeyID"].ToString() + "');\" onfocus=\"this.blur();\">" + dr["name"].ToString() + "</a>");
                         }
                     }
