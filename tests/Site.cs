@@ -43,9 +43,9 @@ insert into Help_Projects (HelpProjectID, SiteID, Name, simpleInteract) values (
 insert into Help_Items (HelpItemID, SiteID, HelpProjectID, ParentID, Type, Name, Body, Tags, Reference, addTime) values
  (1, 1, 1, null, 2, '入门', '', '', '', '2026-01-01'),
  (2, 1, 1, 1, 1, '安装 SQLite', '<p>先安装 SQLite 数据库</p>', '数据库', '[{""name"":""SQLite 文档"",""url"":""https://sqlite.org/docs.html""}]', '2026-01-03'),
- (3, 1, 1, 1, 1, '第一次登录', '<p>打开首页</p>', '', '', '2026-01-02'),
- (4, 1, 1, 1, 1, '修改密码', '<p>进入设置</p>', '', '', '2026-01-01'),
- (5, 1, 2, null, 1, '接口说明', '<p>接口</p>', '', '', '2026-01-01');
+ (3, 1, 1, 1, 1, '第一次登录', '<p>打开首页的""设置""</p>', '', '', '2026-01-02'),
+ (4, 1, 1, 1, 1, '修改密码', '<p>进入""设置""</p>', '', '', '2026-01-01'),
+ (5, 1, 2, null, 1, '接口说明', '<p>接口""设置""</p>', '', '', '2026-01-01');
 insert into Help_KeyWords (SiteID, Name) values (1, '数据库');
 insert into Help_HotKeys (SiteID, Name) values (1, '密码');
 insert into Help_Tags (SiteID, HelpProjectID, Name) values (1, 1, '数据库');");

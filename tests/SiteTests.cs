@@ -36,8 +36,8 @@ public class SiteTests : IClassFixture<Site>
         string page = site.Get("/Items.aspx?pid=1&clsid=1");
         Assert.Contains("<li><span>2026-01-03</span><a href=\"/Item.aspx?pid=1&id=2\">安装 SQLite</a></li>", page);
         Assert.DoesNotContain("<li><span>2026-01-01</span>", page);
-        Assert.Contains("<a href=\"1-1_2.html\">2</a>", page);
-        page = site.Get("/1-1_2.html");
+        Assert.Contains("<a href=\"Items.aspx?pid=1&clsid=1&page=2\">2</a>", page);
+        page = site.Get("/Items.aspx?pid=1&clsid=1&page=2");
         Assert.Contains("<li><span>2026-01-01</span><a href=\"/Item.aspx?pid=1&id=4\">修改密码</a></li>", page);
         Assert.Contains("<span>2</span>", page);
     }
@@ -48,6 +48,9 @@ public class SiteTests : IClassFixture<Site>
         Assert.Contains("修改<font color=\"#ff0000\">密码</font>", site.Get("/Search.aspx?pid=1&key=密码"));
         Assert.Contains("<a href=\"/Item.aspx?pid=1&id=2\">安装 SQLite</a>", site.Get("/Search.aspx?pid=1&tag=数据库"));
         Assert.Contains("暂无相关内容", site.Get("/Search.aspx?pid=1&key=nothing"));
+        string page = site.Get("/Search.aspx?pid=1&key=\"设置\"");
+        Assert.Contains("<a href=\"/Item.aspx?pid=1&id=4&key=%22%e8%ae%be%e7%bd%ae%22\">修改密码</a>", page);
+        Assert.Contains("<a href=\"Search.aspx?pid=1&key=%22%e8%ae%be%e7%bd%ae%22&page=2\">2</a>", page);
     }
 
     [Fact]
@@ -100,6 +103,9 @@ public class StaticSiteTests : IClassFixture<StaticSite>
         Assert.Contains("hotkey('/search.html?key=密码','1')", site.Get("/"));
         string page = site.Get("/1-1.html");
         Assert.Contains("<a href=\"/1/2.html\">安装 SQLite</a>", page);
+        Assert.Contains("<a href=\"1-1_2.html\">2</a>", page);
+        Assert.Contains("<li><span>2026-01-01</span><a href=\"/1/4.html\">修改密码</a></li>", site.Get("/1-1_2.html"));
+        Assert.Contains("<a href=\"search.html?key=%22%e8%ae%be%e7%bd%ae%22&page=2\">2</a>", site.Get("/search.html?key=\"设置\""));
         Assert.Contains("<div class=\"title\">安装 SQLite</div>", site.Get("/1/2.html"));
         Assert.StartsWith("404 ", site.Get("/Item.aspx?pid=1&id=2"));
     }

@@ -703,7 +703,7 @@ namespace WELTETIA.FrameWork
                 string item_url = this.getLink(drs[i]);
                 if (this.Key.Length > 0)
                 {
-                    item_url += (item_url.IndexOf("?") == -1 ? "?key=" + this.Key : "&key=" + this.Key);
+                    item_url += (item_url.IndexOf("?") == -1 ? "?key=" + System.Web.HttpUtility.UrlEncode(this.Key) : "&key=" + System.Web.HttpUtility.UrlEncode(this.Key));
                 }
                 sb.Append("<a href=\"" + item_url + "\">" + name + "</a>");
                 sb.Append("<p>");
@@ -735,7 +735,7 @@ namespace WELTETIA.FrameWork
             {
                 oPageControl.Visible = true;
                 string page_html = oPageControl.getControlHTML();
-                page_html = System.Text.RegularExpressions.Regex.Replace(page_html, "Search.aspx\\?pid=(\\d+)&key=(\\w+)&page=(\\d+)", "search.html?key=$2&page=$3", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                if (eConfig.staticURL()) page_html = System.Text.RegularExpressions.Regex.Replace(page_html, "Search.aspx\\?(pid=\\d+&)?(key|tag)=([^&]*)&page=(\\d+)", "search.html?$2=$3&page=$4", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 sb.Append(page_html);
             }
 
@@ -886,7 +886,7 @@ namespace WELTETIA.FrameWork
             {
                 oPageControl.Visible = true;
                 string page_html = oPageControl.getControlHTML();
-                page_html = System.Text.RegularExpressions.Regex.Replace(page_html, "Items.aspx\\?pid=(\\d+)&clsid=(\\d+)&page=(\\d+)", "$1-$2_$3.html", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                if (eConfig.staticURL()) page_html = System.Text.RegularExpressions.Regex.Replace(page_html, "Items.aspx\\?pid=(\\d+)&clsid=(\\d+)&page=(\\d+)", "$1-$2_$3.html", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 sb.Append(page_html);
             }
 

@@ -37,7 +37,7 @@ namespace WELTETIA.UserControl
             string url = System.IO.Path.GetFileName(request.FilePath) + "?";
             foreach (string name in request.QueryString.AllKeys)
             {
-                if (name != null && name != "page") url += name + "=" + request.QueryString[name] + "&";
+                if (name != null && name != "page") url += HttpUtility.UrlEncode(name) + "=" + HttpUtility.UrlEncode(request.QueryString[name]) + "&";
             }
             url += "page=";
             StringBuilder sb = new StringBuilder("<div class=\"pagecontrol\">");
