@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 
-// A fresh copy of 002_Helps, seeded, served by its own start command on a free port.
+// A fresh copy of Helps, seeded, served by its own start command on a free port.
 public class Site : IDisposable
 {
     private string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -19,8 +19,8 @@ public class Site : IDisposable
     protected Site(bool staticURL)
     {
         string repo = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(repo, "002_Helps"))) repo = Path.GetDirectoryName(repo);
-        Run("bash", "-c \"cp -r '" + repo + "/002_Helps' '" + root + "' && rm -rf '" + root + "/src/obj' '" + root + "/src/App_Data/help.db'"
+        while (!Directory.Exists(Path.Combine(repo, "Helps"))) repo = Path.GetDirectoryName(repo);
+        Run("bash", "-c \"cp -r '" + repo + "/Helps' '" + root + "' && rm -rf '" + root + "/src/obj' '" + root + "/src/App_Data/help.db'"
             + (staticURL ? " && sed -i 's/staticURL\\\" value=\\\"false/staticURL\\\" value=\\\"true/' '" + root + "/src/Web.config'" : "") + "\"");
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
