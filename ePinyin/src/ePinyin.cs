@@ -23,12 +23,12 @@ namespace WELTETIA.ePinyin
             {
                 if (_msctype == null)
                 {
-                    string _Python = Properties.Resources.PinyinFile;
+                    string script = Properties.Resources.PinyinFile;
                     _msctype = Type.GetType("MSScriptControl.ScriptControl, MSScriptControl") ?? Type.GetTypeFromProgID("MSScriptControl.ScriptControl");
                     mscObj = Activator.CreateInstance(_msctype);
                     _msctype.InvokeMember("Language", System.Reflection.BindingFlags.SetProperty, null, mscObj, new object[] { "JScript" });
                     _msctype.InvokeMember("UseSafeSubset", System.Reflection.BindingFlags.SetProperty, null, mscObj, new object[] { true });
-                    _msctype.InvokeMember("AddCode", System.Reflection.BindingFlags.InvokeMethod, null, mscObj, new object[] { _Python });
+                    _msctype.InvokeMember("AddCode", System.Reflection.BindingFlags.InvokeMethod, null, mscObj, new object[] { script });
                 }
 
                 return _msctype;
