@@ -420,11 +420,11 @@ namespace WELTETIA.FrameWork
                 if (null == _hotkeys)
                 {
                     StringBuilder sb = new StringBuilder();
-                    System.Data.DataRow[] tagdrs = this.AllHotKeys.Select("SiteID=" + SiteID + " and (HelpProjectID is null" + (this.PID.Length > 0 ? " or HelpProjectID=" + this.PID : "") + ")", "px,addtime");
-                    if (tagdrs.Length > 0)
+                    System.Data.DataRow[] hotkey_drs = this.AllHotKeys.Select("SiteID=" + SiteID + " and (HelpProjectID is null" + (this.PID.Length > 0 ? " or HelpProjectID=" + this.PID : "") + ")", "px,addtime");
+                    if (hotkey_drs.Length > 0)
                     {
                         sb.Append("热词：");
-                        foreach (System.Data.DataRow dr in tagdrs)
+                        foreach (System.Data.DataRow dr in hotkey_drs)
                         {
                             string hotkey_url = eBase.getAbsolutePath() + (!eConfig.staticURL() ? "Search.aspx?pid=" + this.PID + "&key=" + dr["name"].ToString() : (this.PID.Length > 0 ? this.PID + "/" : "") + "search.html?key=" + dr["name"].ToString());
                             sb.Append("<a href=\"javascript:;\" onclick=\"hotkey('" + hotkey_url + "','" + dr["HotKeyID"].ToString() + "');\" onfocus=\"this.blur();\">" + dr["name"].ToString() + "</a>");
@@ -746,16 +746,16 @@ namespace WELTETIA.FrameWork
         {
             if (ID.Length == 0) return "";
             string ids = "";
-            string PID = "";
+            string ParentID = "";
             System.Data.DataRow[] item_drs = this.HelpItems.Select("HelpItemID='" + ID + "'", "px,addtime");
-            if (item_drs.Length > 0) PID = item_drs[0]["ParentID"].ToString();
-            if (PID.Length == 0)
+            if (item_drs.Length > 0) ParentID = item_drs[0]["ParentID"].ToString();
+            if (ParentID.Length == 0)
             {
                 ids = ID;
             }
             else
             {
-                ids = getParentIDS(PID) + "," + ID;
+                ids = getParentIDS(ParentID) + "," + ID;
             }
 
             return ids;
