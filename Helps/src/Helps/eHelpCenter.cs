@@ -511,7 +511,7 @@ namespace WELTETIA.FrameWork
                 eBase.End();
             }
 
-            string url = System.Web.HttpContext.Current.Request.RawUrl.ToString();
+            string url = System.Web.HttpContext.Current.Request.RawUrl;
             if (!eBase.IsMobile() && url.ToLower().IndexOf("/phone/") > -1)
             {
                 url = System.Text.RegularExpressions.Regex.Replace(url, "/phone/", "/", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
@@ -533,7 +533,7 @@ namespace WELTETIA.FrameWork
 
             if (null != System.Web.HttpContext.Current.Request.Form["hotkeyid"])
             {
-                string hotkeyid = System.Web.HttpContext.Current.Request.Form["hotkeyid"].ToString();
+                string hotkeyid = System.Web.HttpContext.Current.Request.Form["hotkeyid"];
                 if (hotkeyid.Length > 0)
                 {
                     if (eBase.isInt(hotkeyid))
@@ -545,7 +545,7 @@ namespace WELTETIA.FrameWork
             }
             if (null != System.Web.HttpContext.Current.Request.Form["tagid"])
             {
-                string tagid = System.Web.HttpContext.Current.Request.Form["tagid"].ToString();
+                string tagid = System.Web.HttpContext.Current.Request.Form["tagid"];
                 if (tagid.Length > 0)
                 {
                     if (eBase.isInt(tagid))
@@ -557,7 +557,7 @@ namespace WELTETIA.FrameWork
             }
             if (null != System.Web.HttpContext.Current.Request.Form["key"])
             {
-                string key = System.Web.HttpContext.Current.Request.Form["key"].ToString();
+                string key = System.Web.HttpContext.Current.Request.Form["key"];
                 if (key.Length > 0)
                 {
                     string keyid = eBase.DataBase.getValue("select SearchID from Help_SearchKeys where Name='" + key.Replace("'", "''") + "'" + (this.PID.Length > 0 ? " and HelpProjectID='" + this.PID.Replace("'", "''") + "'" : ""));
@@ -659,7 +659,7 @@ namespace WELTETIA.FrameWork
 
         public string getSearchBody()
         {
-            System.Data.DataRow[] drs = new System.Data.DataTable().Select();
+            System.Data.DataRow[] drs = new System.Data.DataRow[0];
 
             if (this.Key.Length > 0)
             {
@@ -1153,8 +1153,7 @@ namespace WELTETIA.FrameWork
                 sb.Append("<dl>\r\n");
                 sb.Append("<dt><a href=\"" + url + "\" title=\"" + dr["name"].ToString() + "\">" + dr["Name"].ToString() + "</a></dt>\r\n");
                 sb.Append("<dd>\r\n");
-                System.Data.DataTable dt_s = new System.Data.DataTable();
-                dt_s = this.HelpItems.Select("HelpProjectID='" + dr["HelpProjectID"].ToString() + "' and Show=1 and Type>0 and Type<3 and ParentID IS NULL", "px,addtime").toDataTable();
+                System.Data.DataTable dt_s = this.HelpItems.Select("HelpProjectID='" + dr["HelpProjectID"].ToString() + "' and Show=1 and Type>0 and Type<3 and ParentID IS NULL", "px,addtime").toDataTable();
                 if (dt_s.Rows.Count > 0)
                 {
                     sb.Append("<ul>\r\n");
