@@ -56,7 +56,7 @@ namespace WELTETIA.ePinyin
         /// 将文本转换为汉语拼音
         /// </summary>
         /// <param name="body">体文本</param>
-        /// <param name="phonetics">带音界</param>
+        /// <param name="phonetics">带声调</param>
         /// <returns>返回拼音</returns>
         public static string getPinYin(string body, bool phonetics = false)
         {
